@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using AlgorithCSWrapper;
-using Novel3DModelNS;
 using System.IO;
 using System.Runtime.InteropServices;
 using Utils2020;

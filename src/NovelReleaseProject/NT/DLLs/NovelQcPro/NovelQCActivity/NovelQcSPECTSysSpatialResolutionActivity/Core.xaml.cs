@@ -678,7 +678,7 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
 
         private void IsWithScatter_Click(object sender, RoutedEventArgs e)
         {
-            ((Activity as NovelQcSPECTSysSpatialResolutionActivity).ProsessUnit.WithScatt = this.WithOrNotScatt);
+            (Activity as NovelQcSPECTSysSpatialResolutionActivity).ProsessUnit.WithScatt = this.WithOrNotScatt;
             (Activity as NovelQcSPECTSysSpatialResolutionActivity).OnCustomPanelCommand("ReCalc", null);
         }
     }
