@@ -24,7 +24,7 @@ namespace NovelGeneralFactoryNS
         {
             if (strClsName == "NovelVirtualImageView")
             {
-                return new NovelVirtualImageView(new NovelImageViewController());
+                return CreateVirtualImageView();
             }
             if (m_creators == null)
             {
@@ -32,6 +32,12 @@ namespace NovelGeneralFactoryNS
             }
             INovelGeneralCreator creator = m_creators.FirstOrDefault(c => c.GFClassList?.Contains(strClsName) == true);
             return creator?.CreateObject(strClsName);
+        }
+
+        // 单独成方法：WPF 类型只在真正创建视图时才加载
+        private static object CreateVirtualImageView()
+        {
+            return new NovelVirtualImageView(new NovelImageViewController());
         }
 
         // 在程序目录的程序集中查找 NovelGeneralFactoryNS.DllMain
