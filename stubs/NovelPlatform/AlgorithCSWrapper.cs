@@ -206,14 +206,11 @@ namespace AlgorithCSWrapper
         // 过峰值体素、沿 axis 的一维剖面的半高宽（mm）；剖面在体内两侧未都降到半高以下时无峰，返回 null
         private double? Fwhm(int[] peak, int axis)
         {
-            Func<int, double> profile = k =>
-            {
-                int[] voxel = (int[])peak.Clone();
-                voxel[axis] = k;
-                return m_volume[voxel[0] + m_size[0] * (voxel[1] + m_size[1] * voxel[2])];
-            };
             int c = peak[axis];
             int n = m_size[axis];
+            int stride = axis == 0 ? 1 : axis == 1 ? m_size[0] : m_size[0] * m_size[1];
+            int start = peak[0] + m_size[0] * (peak[1] + m_size[1] * peak[2]) - c * stride;
+            Func<int, double> profile = k => m_volume[start + k * stride];
             if (c == 0 || c == n - 1)
             {
                 return null;
