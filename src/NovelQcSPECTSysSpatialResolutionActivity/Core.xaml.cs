@@ -216,19 +216,19 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
 
 
                     //传递数据
-                    actObj?.ProsessUnit?.updateParam(m_instReconed, m_instProjection);
+                    actObj?.ProcessUnit?.updateParam(m_instReconed, m_instProjection);
 
-                    if (actObj?.ProsessUnit?.WithScatt != null)
+                    if (actObj?.ProcessUnit?.WithScatt != null)
                     {
-                        actObj.ProsessUnit.WithScatt = this.WithOrNotScatt;
+                        actObj.ProcessUnit.WithScatt = this.WithOrNotScatt;
                     }
 
                 }
             }
             else if ("Calc" == updateContent)
             {
-                float[] fOutput = actObj?.ProsessUnit?.ResultedData;
-                bool bOSCorrResult = (true == actObj?.ProsessUnit?.WithScatt) ? true : false;
+                float[] fOutput = actObj?.ProcessUnit?.ResultedData;
+                bool bOSCorrResult = (true == actObj?.ProcessUnit?.WithScatt) ? true : false;
                 onCalcComplete(fOutput, bOSCorrResult);
             }
             
@@ -678,7 +678,7 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
 
         private void IsWithScatter_Click(object sender, RoutedEventArgs e)
         {
-            (Activity as NovelQcSPECTSysSpatialResolutionActivity).ProsessUnit.WithScatt = this.WithOrNotScatt;
+            (Activity as NovelQcSPECTSysSpatialResolutionActivity).ProcessUnit.WithScatt = this.WithOrNotScatt;
             (Activity as NovelQcSPECTSysSpatialResolutionActivity).OnCustomPanelCommand("ReCalc", null);
         }
     }

@@ -48,7 +48,7 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
     {
         public NovelInstance ProjectionInstance => m_instProjection;
         public NovelInstance ReconedInstance => m_instReconed;
-        public SSRProcessUnit ProsessUnit => m_processunit;
+        public SSRProcessUnit ProcessUnit => m_processunit;
         public override string ActivityName => "NovelQcSPECTSysSpatialResolutionActivity";
 
         private NovelInstance m_instProjection = null;
