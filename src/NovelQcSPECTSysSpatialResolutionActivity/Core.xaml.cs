@@ -145,7 +145,7 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
         void INovelActivityDisplayWidget.UpdatePanel(string updateContent)
         {
             NovelQcSPECTSysSpatialResolutionActivity actObj = Activity as NovelQcSPECTSysSpatialResolutionActivity;
-            if ("Update_Image" == updateContent)
+            if (CoreActivityDefine.UpdateImage == updateContent)
             {
                 if (null != actObj && null != actObj.ProjectionInstance && null != actObj.ReconedInstance)
                 {
@@ -164,7 +164,6 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
                     }
 
                     Utils2020.DetectorInfo di = Utils2020.utils.getDetectorInfo(m_instProjection);
-                    string detDescription = di.DetectorDescription; 
                     String[] collimatorName = di.CollimatorNames;
 
                     double dEnergy = Utils2020.utils.getEffectiveEnergy(m_instProjection);
@@ -225,10 +224,10 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
 
                 }
             }
-            else if ("Calc" == updateContent)
+            else if (CoreActivityDefine.Calc == updateContent)
             {
                 float[] fOutput = actObj?.ProcessUnit?.ResultedData;
-                bool bOSCorrResult = (true == actObj?.ProcessUnit?.WithScatt) ? true : false;
+                bool bOSCorrResult = true == actObj?.ProcessUnit?.WithScatt;
                 onCalcComplete(fOutput, bOSCorrResult);
             }
             
@@ -297,7 +296,7 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
 
         void updateData(NovelImageView imageView, Novel3DVolumeModel model, double dSliceIdx)
         {
-            ((imageView.ImageViewController as Novel3DImageControllerNS.Novel3DViewController)).Set3DVolumeModel(model);
+            (imageView.ImageViewController as Novel3DImageControllerNS.Novel3DViewController).Set3DVolumeModel(model);
             var controller = (imageView.ImageViewController.GetAllImageController()[0] as Novel3DImageControllerNS.NovelMPRImageController);
             controller.SetReconstructedCenter(m_instReconed.Width/2d, m_instReconed.Height /2d, dSliceIdx);
             imageView.InvalidateDrawingWnd();
@@ -310,23 +309,10 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
                 return;
             }
             Utils2020.DetectorInfo di = Utils2020.utils.getDetectorInfo(m_instProjection);
-            string detDescription = di.DetectorDescription;
             String[] collimatorName = di.CollimatorNames;
             string CollimatorA = "";
             foreach (string name in collimatorName)
                 CollimatorA += name;
-
-            double[] spatialRes = new double[] { m_instReconed.PixelSpacing == null ? m_instProjection.PixelSpacing[1] : m_instReconed.PixelSpacing[1],
-                        m_instReconed.PixelSpacing == null ? m_instProjection.PixelSpacing[1] : m_instReconed.PixelSpacing[0],
-                        Utils2020.utils.getSliceThickness(m_instReconed)};
-
-            String[] ReconMethod = Utils2020.utils.getReconMethod(m_instReconed);
-            string ReconMethods = "";
-            if (null != ReconMethod)
-            {
-                foreach (string ReconMethodx in ReconMethod)
-                    ReconMethods += ReconMethodx + ",";
-            }
 
             String acqMode = Utils2020.utils.getAcqMode(m_instProjection);
 
@@ -560,17 +546,17 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
                     }
                 }
 
-                Novel3DVolumeModel model = new Novel3DVolumeModel(m_instReconed.Width, m_instReconed.Height, (ushort)m_instReconed.GetFrameCount(), (ushort)(16), (ushort)16, true, true);
+                Novel3DVolumeModel model = new Novel3DVolumeModel(m_instReconed.Width, m_instReconed.Height, (ushort)m_instReconed.GetFrameCount(), 16, 16, true, true);
                 var frames = m_instReconed.GetFrame_NM();
                 for (int i = 0; i < frames.Count; i++)
                 {
                     var data = frames[i].GetPixelData<UInt16>();
-                    short[] ddd = new short[data.Length];
+                    short[] signedData = new short[data.Length];
                     for (int j = 0; j < data.Length; j++)
                     {
-                        ddd[j] = (short)(data[j] - 32768);
+                        signedData[j] = (short)(data[j] - 32768);
                     }
-                    model.SetImageData(ddd, i);
+                    model.SetImageData(signedData, i);
                 }
 
                 updateData(m_imageView4TransUpper, model, fResults[3]);
@@ -591,7 +577,6 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
             }
             else
             {
-                double dMeanFWHM = (0.20 * (fResults[0] + fResults[1] + fResults[2] + fResults[3] + fResults[4]));
                 if (String.IsNullOrEmpty(s))
                 {
                     QCResults.SetValueData("CenterTrans", string.Format("{0:F2}", fResults[0]));
@@ -657,17 +642,17 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
                     ImageGrid4ThreeTransViews.Visibility = System.Windows.Visibility.Hidden;
                 }
 
-                Novel3DVolumeModel model = new Novel3DVolumeModel(m_instReconed.Width, m_instReconed.Height, (ushort)m_instReconed.GetFrameCount(), (ushort)(16), (ushort)16, true, true);
+                Novel3DVolumeModel model = new Novel3DVolumeModel(m_instReconed.Width, m_instReconed.Height, (ushort)m_instReconed.GetFrameCount(), 16, 16, true, true);
                 var frames = m_instReconed.GetFrame_NM();
                 for (int i = 0; i < frames.Count; i++)
                 {
                     var data = frames[i].GetPixelData<UInt16>();
-                    short[] ddd = new short[data.Length];
+                    short[] signedData = new short[data.Length];
                     for (int j = 0; j < data.Length; j++)
                     {
-                        ddd[j] = (short)(data[j] - 32768);
+                        signedData[j] = (short)(data[j] - 32768);
                     }
-                    model.SetImageData(ddd, i);
+                    model.SetImageData(signedData, i);
                 }
                 (m_imageView.ImageViewController as Novel3DImageControllerNS.Novel3DViewController).Set3DVolumeModel(model);
                 var controller = (m_imageView.ImageViewController.GetAllImageController()[0] as Novel3DImageControllerNS.NovelMPRImageController);
@@ -679,7 +664,7 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
         private void IsWithScatter_Click(object sender, RoutedEventArgs e)
         {
             (Activity as NovelQcSPECTSysSpatialResolutionActivity).ProcessUnit.WithScatt = this.WithOrNotScatt;
-            (Activity as NovelQcSPECTSysSpatialResolutionActivity).OnCustomPanelCommand("ReCalc", null);
+            (Activity as NovelQcSPECTSysSpatialResolutionActivity).OnCustomPanelCommand(CoreActivityDefine.ReCalc, null);
         }
     }
 }
