@@ -7,8 +7,7 @@ namespace NovelGeneralFactoryNS
     {
         public INovelGeneralCreator CreateGFCreator()
         {
-            NovelGFCreator gfc = new NovelGFCreator();
-            return gfc;
+            return new NovelGFCreator();
         }
     }
 }

@@ -25,8 +25,7 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
             {
                 case "NovelQcSPECTSysSpatialResolutionActivity":
                     {
-                        NovelGeneralActivity.NovelGeneralActivity Worker = new NovelQcSPECTSysSpatialResolutionActivity();
-                        pObj = Worker;
+                        pObj = new NovelQcSPECTSysSpatialResolutionActivity();
                         break;
                     }
             }

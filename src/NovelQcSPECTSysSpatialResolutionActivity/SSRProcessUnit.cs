@@ -16,18 +16,12 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
 
         public SSRProcessUnit()
         {
-
+            m_pAlgInterface = AlgorithWrapper.InitAlgorith("SpectSystemReconSpatialResolution", "", "QualityControlIndex");
+            if( IntPtr.Zero == m_pAlgInterface)
             {
-                m_pAlgInterface = AlgorithWrapper.InitAlgorith("SpectSystemReconSpatialResolution", "", "QualityControlIndex");
-                if( IntPtr.Zero == m_pAlgInterface)
-                {
-                    throw ( new System.Exception("QC AlgorithWrapper get interface of  " +
-                                         "SpectSystemReconSpatialResolution" + " failed" ) );
-                }
-
+                throw ( new System.Exception("QC AlgorithWrapper get interface of  " +
+                                     "SpectSystemReconSpatialResolution" + " failed" ) );
             }
-
-
         }
 
         public void UnLoad()
@@ -75,14 +69,9 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
                                       instReconed.PixelSpacing == null? instProjection.PixelSpacing[0] : (instReconed.PixelSpacing[1]),
                                     utils.getSliceThickness(instReconed)};
 
-            var nCount = instReconed.Width;
-            var nPixelCount = instReconed.Height;
-            var nFrameCount = (int)(instReconed.GetFrameCount());
-
-            
-            m_param.ImageXSize = (int)(nCount);
-            m_param.ImageYSize = (int)(nPixelCount);
-            m_param.ImageZSize = (int)(nFrameCount);
+            m_param.ImageXSize = instReconed.Width;
+            m_param.ImageYSize = instReconed.Height;
+            m_param.ImageZSize = instReconed.GetFrameCount();
 
             m_param.IsMPHData = (MPHDicomDefine.IsMPH(instProjection) || MPHDicomDefine.IsMPH(instReconed)) ? 1 : 0;
             m_param.PixelSizeX = orgPixelSize[0];
@@ -97,16 +86,14 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
         public Int32 calculate()
         {
             Int32 retErr = 0;
-            bool hasScatt = WithScatt;
 
             ResultedData = null;
 
-            m_param.HasScatter = (hasScatt) ? 1 : 0;
+            m_param.HasScatter = WithScatt ? 1 : 0;
             var fileName = "SaveSysSpatialResolutionParam_" + System.DateTime.Now.ToString("yyyyMMddhhmmssfff") + ".par";
-            bool bIsMPH = (m_param.IsMPHData == 1);
             bool bok = SysSpatialResolutionParam_InputFile.SaveSysSpatialResolutionParamInputFile(
                 fileName, m_param, 
-                bIsMPH
+                m_param.IsMPHData == 1
                 );
             if (bok)
             {
@@ -118,13 +105,13 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
                     int nNum = (m_param.HasScatter == 1) ? 6 : 8;
                     float[] data_x = new float[nNum];
 
-                    int block_size_of_pstr = Marshal.SizeOf(data_x[0])*nNum;
-                    IntPtr rot_data_ptr = IntPtr.Zero;
-                    int size_of_rot_data = 0;
-                    AlgorithWrapper.GetOutput(m_pAlgInterface, ref rot_data_ptr, ref size_of_rot_data);
-                    if (size_of_rot_data == block_size_of_pstr)
+                    int block_size_of_output = Marshal.SizeOf(data_x[0])*nNum;
+                    IntPtr output_data_ptr = IntPtr.Zero;
+                    int size_of_output_data = 0;
+                    AlgorithWrapper.GetOutput(m_pAlgInterface, ref output_data_ptr, ref size_of_output_data);
+                    if (size_of_output_data == block_size_of_output)
                     {
-                        Marshal.Copy(rot_data_ptr, data_x, 0, nNum);
+                        Marshal.Copy(output_data_ptr, data_x, 0, nNum);
                         ResultedData = data_x;
 
                     }

@@ -5,10 +5,6 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
 {
     public class SysSpatialResolutionParam_IN
     {
-        public SysSpatialResolutionParam_IN()
-        {
-
-        }
         public string RawImageDataPath { get; set; } = "./raw.data";
         public int RawDataOffset { get; set; } = 0;
         public int ImageXSize { get; set; } = 0;
@@ -79,10 +75,8 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
                     {
                         bData = true;
 
-                        var enumIndex = (SSRP)i;
-                        string strCur = SSRP_SETTING_STRING[i] + " ";
-                        sw.Write(strCur);
-                        switch (enumIndex)
+                        sw.Write(SSRP_SETTING_STRING[i] + " ");
+                        switch ((SSRP)i)
                         {
                             case SSRP.RawImageDataPath:
                                 sw.Write(param.RawImageDataPath);
@@ -124,8 +118,7 @@ namespace NovelQcSPECTSysSpatialResolutionActivity
 
                 if (bData == false)
                 {
-                    string tmpCur = line + "\n";
-                    sw.Write(tmpCur);
+                    sw.Write(line + "\n");
                 }
             }
 
